@@ -1,0 +1,12 @@
+namespace TitanUtil
+{
+public interface AsyncSockEvent {
+	void on_connected();
+	void on_closed();
+	void on_read(byte[] data, int size);
+	void on_connect_error(int errno, string errmsg);
+	void on_read_error(int errno, string errmsg);
+	void on_write_error(int errno, string errmsg);
+}
+
+} // TitanUtil
