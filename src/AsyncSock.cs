@@ -103,6 +103,7 @@ public class AsyncSock {
 
 	public bool cancel_connect() {
 		if (this.is_connecting) {
+			this.is_connecting = false;
 			this.sock.Close();
 			Log.Debug("cancel connect to {0}", this.remote_addr);
 			return true;

@@ -100,6 +100,30 @@ public class AsyncSockTests {
 		Assert.Equal("connect_error", events.next());
 	}
 
+	[Fact]
+	public void a_canceled_connect_reports_nothing() {
+		// backlog 0, its queue filled: the next connect stays pending
+		var full = new TcpListener(IPAddress.Loopback, 0);
+		full.Start(0);
+		for (int i = 0; i < 3; i++)
+			new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp)
+				.ConnectAsync(full.LocalEndpoint);
+		System.Threading.Thread.Sleep(200);
+
+		var events = new Events();
+		var sock = new AsyncSock(events);
+		sock.connect("127.0.0.1", port_of(full));
+		Assert.Null(events.next(500));
+		Assert.True(sock.cancel_connect());
+		Assert.Null(events.next(1000));
+
+		var listener = listen();
+		sock.connect("127.0.0.1", port_of(listener));
+		Assert.Equal("connected", events.next());
+		listener.Stop();
+		full.Stop();
+	}
+
 } // class AsyncSockTests
 
 } // namespace TitanUtil
