@@ -170,9 +170,7 @@ public class AsyncSock {
 			}
 		} catch (ObjectDisposedException) {
 		} catch (SocketException err) {
-			if (inst.is_connected) {
-				inst.event_cb.on_read_error (err.ErrorCode, err.Message);
-			}
+			inst.event_cb.on_read_error (err.ErrorCode, err.Message);
 		} catch (Exception ex) {
 			Log.Exception (ex, "async read error");
 		}
@@ -184,8 +182,7 @@ public class AsyncSock {
 			inst.sock.EndSend(res);
 		} catch (ObjectDisposedException) {
 		} catch (SocketException err) {
-			if (inst.is_connected)
-				inst.event_cb.on_write_error (err.ErrorCode, err.Message);
+			inst.event_cb.on_write_error (err.ErrorCode, err.Message);
 		} catch (Exception ex) {
 			Log.Exception (ex, "async write error");
 		}

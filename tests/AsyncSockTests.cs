@@ -124,6 +124,19 @@ public class AsyncSockTests {
 		full.Stop();
 	}
 
+	[Fact]
+	public void a_peer_reset_gives_a_read_error_code() {
+		var listener = listen();
+		var events = new Events();
+		new AsyncSock(events).connect("127.0.0.1", port_of(listener));
+		var peer = listener.AcceptSocket();
+		Assert.Equal("connected", events.next());
+		peer.LingerState = new LingerOption(true, 0);
+		peer.Close();
+		Assert.Equal("read_error", events.next());
+		listener.Stop();
+	}
+
 } // class AsyncSockTests
 
 } // namespace TitanUtil
