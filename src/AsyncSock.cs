@@ -79,7 +79,8 @@ public class AsyncSock {
 		if (this.is_connecting || this.is_connected)
 			invalid_reason =
 				string.Format("already connecting/connected to {0}", this.remote_addr);
-		else if (!IPAddress.TryParse(host, out ip))
+		else if (!IPAddress.TryParse(host, out ip) ||
+		         ip.AddressFamily != AddressFamily.InterNetwork)
 			invalid_reason =
 				string.Format("invalid host '{0}:{1}'", host, port);
 		else if (port < 0 || port > 65535)
@@ -150,6 +151,7 @@ public class AsyncSock {
 			inst.async_read();
 		} catch (ObjectDisposedException) {
 		} catch (SocketException err) {
+			inst.sock.Close();
 			inst.event_cb.on_connect_error(err.ErrorCode, err.Message);
 		} catch (Exception ex) {
 			Log.Exception (ex, "async connect error");

@@ -82,6 +82,8 @@ public class AsyncSockTests {
 		Assert.Equal("connect_error 0", events.next());
 
 		var listener = listen();
+		sock.connect("::1", port_of(listener));
+		Assert.Equal("connect_error 0", events.next());
 		sock.connect("127.0.0.1", port_of(listener));
 		Assert.Equal("connected", events.next());
 		sock.connect("127.0.0.1", port_of(listener));
