@@ -33,17 +33,17 @@ public class RC4 {
 				("offset subtracted from the buf length is less than size");
 
 		byte[] s = this.state;
-		byte index_j = this.x;
-		byte index_k = this.y;
+		byte index_i = this.x;
+		byte index_j = this.y;
 
 		for (int i = offset; i < offset + size; i++) {
-			index_k += s[++index_j];
-			swap(ref s[index_j], ref s[index_k]);
-			buf[i] ^= s[(s[index_j] + s[index_k]) & 0xff];
+			index_j += s[++index_i];
+			swap(ref s[index_i], ref s[index_j]);
+			buf[i] ^= s[(s[index_i] + s[index_j]) & 0xff];
 		}
 
-		x = index_j;
-		y = index_k;
+		x = index_i;
+		y = index_j;
 	}
 
 	static void swap(ref byte a, ref byte b) {
