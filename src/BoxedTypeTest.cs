@@ -12,12 +12,12 @@ public static class BoxedTypeTest {
 	// the largest representable decimal value
 	// 79228162514264337593543950335
 	static decimal numeric_decimal_positive_largest =
-		new decimal(-1, -1, -1, false, 0);
+		Decimal.MaxValue;
 
 	// the least representable decimal value
 	// -79228162514264337593543950335
 	static decimal numeric_decimal_negative_least =
-		new decimal(-1, -1, -1, true, 0);
+		Decimal.MinValue;
 
 #endregion
 
